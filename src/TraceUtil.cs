@@ -24,8 +24,9 @@ namespace DBUpdater
             string szTrace = "{0}\\DBUpdaterTrace_{1}.log";
 
             // The first two characters of the system directory give the drive, e.g. "C:", so logs
-            // land in the drive root.
-            string szPart = Environment.SystemDirectory.Substring(0, 2);
+            // land in the drive root. Where the system directory is shorter (Mono on Linux) the drive
+            // part is empty, and under MONO_IOMAP=all the file lands in the root of the file system.
+            string szPart = Environment.SystemDirectory.Length < 2 ? "" : Environment.SystemDirectory.Substring(0, 2);
             string szPath = "", szMsg = "";
             // The date in the name starts a new file each day, e.g. DBUpdaterTrace_20240105.log.
             szPath = string.Format(szTrace, szPart, DateTime.Now.ToString("yyyyMMdd"));
