@@ -1,0 +1,45 @@
+-- One schema for the master, storage and log database files (SQLite).
+-- Integers are declared INT so that Mono.Data.Sqlite reads them as Int32.
+
+CREATE TABLE [Unit] (UID INT PRIMARY KEY, Name TEXT, ParentPID INT NOT NULL DEFAULT 0, Status INT NOT NULL DEFAULT 0);
+CREATE TABLE [Master] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [Storage] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [StorageDisk] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [NetworkDisk] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [Device] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [Camera] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [CameraAlarmIn] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [Video] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [AlarmIn] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [AlarmOut] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [User] (UID INT PRIMARY KEY, Name TEXT, ID TEXT, Password TEXT);
+CREATE TABLE [UserGroupCamera] (UID INT PRIMARY KEY, Name TEXT, UserUID INT, CameraUID INT);
+CREATE TABLE [Schedule] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [ScheduleLine] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [Holiday] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [Email] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [EmailCamera] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [EmailCameraAlarm] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [EmailCC] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [EmailReceiver] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [EventSoundFile] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [BackupSchedule] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [BackupScheduleCamera] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [ScheduleRemoteBackup] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [ScheduleRemoteBackupLine] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [ArchivingSchedule] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [ArchivingTask] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [ArchivingScheduleTask] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [ArchivingScheduleCamera] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [AutoRecoveryBackup] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [Bookmark] (UID INT PRIMARY KEY, Name TEXT);
+CREATE TABLE [Log] (UID INT PRIMARY KEY, Name TEXT);
+
+-- A unit deleted from Unit takes its device and camera rows with it.
+CREATE TRIGGER UnitDeleted AFTER DELETE ON Unit
+BEGIN
+  DELETE FROM Device WHERE UID = OLD.UID;
+  DELETE FROM Camera WHERE UID = OLD.UID;
+END;
+
+INSERT INTO [User] (UID, Name, ID, Password) VALUES (1, 'admin', 'admin', 'admin');
