@@ -576,9 +576,7 @@ namespace DBUpdater
                 if (m_DBManAfter.InsertMasterList(m_dicStorageDBObjlist["Master"]) != RET_TYPE.RT_RESULT_OK) return RET_TYPE.RT_RESULT_NG;
                 if (m_DBManAfter.InsertStorageList(m_dicStorageDBObjlist["Storage"]) != RET_TYPE.RT_RESULT_OK) return RET_TYPE.RT_RESULT_NG;
                 if (m_DBManAfter.InsertStorageDiskList(m_dicStorageDBObjlist["StorageDisk"]) != RET_TYPE.RT_RESULT_OK) return RET_TYPE.RT_RESULT_NG;
-                // This line reads the master map, so the master database must have been loaded on
-                // this instance before the storage insert runs.
-                if (m_DBManAfter.InsertNetworkDiskList(m_dicMasterDBObjlist["NetworkDisk"]) != RET_TYPE.RT_RESULT_OK) return RET_TYPE.RT_RESULT_NG;
+                if (m_DBManAfter.InsertNetworkDiskList(m_dicStorageDBObjlist["NetworkDisk"]) != RET_TYPE.RT_RESULT_OK) return RET_TYPE.RT_RESULT_NG;
                 if (m_DBManAfter.InsertDeviceList(m_dicStorageDBObjlist["Device"]) != RET_TYPE.RT_RESULT_OK) return RET_TYPE.RT_RESULT_NG;
                 if (m_DBManAfter.InsertCameraList(m_dicStorageDBObjlist["Camera"]) != RET_TYPE.RT_RESULT_OK) return RET_TYPE.RT_RESULT_NG;
                 if (m_DBManAfter.InsertCameraAlarmInList(m_dicStorageDBObjlist["CameraAlarmIn"]) != RET_TYPE.RT_RESULT_OK) return RET_TYPE.RT_RESULT_NG;
