@@ -262,7 +262,7 @@ namespace DBUpdater
                 else
                 {
                     List<Dictionary<string, object>> lstBookmark = new List<Dictionary<string, object>>();
-                    m_DBManBefore.SelectBookmarkist(ref lstBookmark);
+                    m_DBManBefore.SelectBookmarkList(ref lstBookmark);
                     AddToDBObjectList(dbType, "Bookmark", lstBookmark);
 
                     return RET_TYPE.RT_RESULT_OK;

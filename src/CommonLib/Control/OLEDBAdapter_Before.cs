@@ -54,7 +54,7 @@ namespace CommonLib.Control
         public RET_TYPE SelectArchivingScheduleTaskList(ref List<Dictionary<string, object>> list) { return Select("ArchivingScheduleTask", list); }
         public RET_TYPE SelectArchivingScheduleCameraList(ref List<Dictionary<string, object>> list) { return Select("ArchivingScheduleCamera", list); }
         public RET_TYPE SelectAutoRecoveryBackupList(ref List<Dictionary<string, object>> list) { return Select("AutoRecoveryBackup", list); }
-        public RET_TYPE SelectBookmarkist(ref List<Dictionary<string, object>> list) { return Select("Bookmark", list); }
+        public RET_TYPE SelectBookmarkList(ref List<Dictionary<string, object>> list) { return Select("Bookmark", list); }
         public RET_TYPE SelectLogList(ref List<Dictionary<string, object>> list) { return Select("Log", list); }
         #endregion
 
