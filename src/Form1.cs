@@ -23,19 +23,19 @@ namespace DBUpdater
     private int restoreCheck;
 
     // Constructor
-    public Form1( string m_source, string m_target, string s_source, string s_target, string l_source, string l_target, int restoreCheckValue )
+    public Form1( string masterSource, string masterTarget, string storageSource, string storageTarget, string logSource, string logTarget, int restoreCheckValue )
     {
       InitializeComponent();
 
       this.m_sysCtrl = new SystemControl();
 
       // DB Setting Value
-      this.master_source = m_source;
-      this.master_target = m_target;
-      this.storage_source = s_source;
-      this.storage_target = s_target;
-      this.log_source = l_source;
-      this.log_target = l_target;
+      this.master_source = masterSource;
+      this.master_target = masterTarget;
+      this.storage_source = storageSource;
+      this.storage_target = storageTarget;
+      this.log_source = logSource;
+      this.log_target = logTarget;
       // This value is fixed at 512 for every read and does not come from the constructor
       // arguments.
       this.max_camera = 512;
