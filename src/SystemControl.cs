@@ -157,7 +157,6 @@ namespace DBUpdater
                 // unit list is read only when it is needed.
                 if (lstDevice.Count > max_cam)
                 {
-                    int puid = 0;
                     List<Dictionary<string, object>> lstUnit = new List<Dictionary<string, object>>();
                     if (m_DBManBefore.SelectUnitList(ref lstUnit) != RET_TYPE.RT_RESULT_OK) return RET_TYPE.RT_RESULT_NG;
 
@@ -167,9 +166,7 @@ namespace DBUpdater
                     // to 15 stay.
                     for (int d = lstDevice.Count - 1; d > max_cam - 1; d--)
                     {
-                        puid = (int)lstDevice[d]["UID"];
-
-                        if (UpdateUnitFamilyStatus(puid, lstUnit, UNIT_STATUS.UNIT_STATUS_OVER_MAX_LICENSE) != RET_TYPE.RT_RESULT_OK) return RET_TYPE.RT_RESULT_NG;
+                        if (UpdateUnitFamilyStatus((int)lstDevice[d]["UID"], lstUnit, UNIT_STATUS.UNIT_STATUS_OVER_MAX_LICENSE) != RET_TYPE.RT_RESULT_OK) return RET_TYPE.RT_RESULT_NG;
                     }
                     // Deletes the units marked just above. This runs after every over-limit family
                     // has been marked, so each delete sees the whole set.
@@ -241,32 +238,30 @@ namespace DBUpdater
         /// </summary>
         RET_TYPE GetObjectListFromDB_Before_Always(DB_TYPE dbType, int max_cam)
         {
+            if (dbType == DB_TYPE.LogDB)
             {
-                if (dbType == DB_TYPE.LogDB)
-                {
-                    List<Dictionary<string, object>> lstLog = new List<Dictionary<string, object>>();
-                    if (m_DBManBefore.SelectLogList(ref lstLog) != RET_TYPE.RT_RESULT_OK) return RET_TYPE.RT_RESULT_NG;
-                    // This Add is outside any catch, so reading a log database twice on the same
-                    // instance throws instead of returning NG.
-                    m_dicLogDBObjlist.Add("Log", lstLog);
-                    return RET_TYPE.RT_RESULT_OK;
-                }
-                else if (dbType == DB_TYPE.MasterDB)
-                {
-                    List<Dictionary<string, object>> lstUser = new List<Dictionary<string, object>>();
-                    if (m_DBManBefore.SelectUserList(ref lstUser) != RET_TYPE.RT_RESULT_OK) return RET_TYPE.RT_RESULT_NG;
-                    AddToDBObjectList(dbType, "User", lstUser);
+                List<Dictionary<string, object>> lstLog = new List<Dictionary<string, object>>();
+                if (m_DBManBefore.SelectLogList(ref lstLog) != RET_TYPE.RT_RESULT_OK) return RET_TYPE.RT_RESULT_NG;
+                // This Add is outside any catch, so reading a log database twice on the same
+                // instance throws instead of returning NG.
+                m_dicLogDBObjlist.Add("Log", lstLog);
+                return RET_TYPE.RT_RESULT_OK;
+            }
+            else if (dbType == DB_TYPE.MasterDB)
+            {
+                List<Dictionary<string, object>> lstUser = new List<Dictionary<string, object>>();
+                if (m_DBManBefore.SelectUserList(ref lstUser) != RET_TYPE.RT_RESULT_OK) return RET_TYPE.RT_RESULT_NG;
+                AddToDBObjectList(dbType, "User", lstUser);
 
-                    return RET_TYPE.RT_RESULT_OK;
-                }
-                else
-                {
-                    List<Dictionary<string, object>> lstBookmark = new List<Dictionary<string, object>>();
-                    m_DBManBefore.SelectBookmarkList(ref lstBookmark);
-                    AddToDBObjectList(dbType, "Bookmark", lstBookmark);
+                return RET_TYPE.RT_RESULT_OK;
+            }
+            else
+            {
+                List<Dictionary<string, object>> lstBookmark = new List<Dictionary<string, object>>();
+                m_DBManBefore.SelectBookmarkList(ref lstBookmark);
+                AddToDBObjectList(dbType, "Bookmark", lstBookmark);
 
-                    return RET_TYPE.RT_RESULT_OK;
-                }
+                return RET_TYPE.RT_RESULT_OK;
             }
         }
 

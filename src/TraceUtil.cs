@@ -27,10 +27,9 @@ namespace DBUpdater
             // land in the drive root. Where the system directory is shorter (Mono on Linux) the drive
             // part is empty, and under MONO_IOMAP=all the file lands in the root of the file system.
             string szPart = Environment.SystemDirectory.Length < 2 ? "" : Environment.SystemDirectory.Substring(0, 2);
-            string szPath = "", szMsg = "";
             // The date in the name starts a new file each day, e.g. DBUpdaterTrace_20240105.log.
-            szPath = string.Format(szTrace, szPart, DateTime.Now.ToString("yyyyMMdd"));
-            szMsg = String.Format("[{0}]", DateTime.Now) + log;
+            string szPath = string.Format(szTrace, szPart, DateTime.Now.ToString("yyyyMMdd"));
+            string szMsg = String.Format("[{0}]", DateTime.Now) + log;
             bool isLocked = false;
             try
             {
